@@ -1,0 +1,9 @@
+using Caltavio.VidSeg.Contracts.Data;
+
+namespace Caltavio.VidSeg.VideoProcessor.Subtitle
+{
+    public interface ISubtitleParser
+    {
+        SubtitleEntity[] Parse(string content);
+    }
+}

@@ -1,0 +1,43 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading.Tasks;
+using Serilog;
+using Caltavio.VidSeg.Client.Helper;
+using Caltavio.VidSeg.Client.Helper.Controller;
+using Caltavio.VidSeg.Client.Native.Controller.Request;
+using Caltavio.VidSeg.Client.Native.Controller.Response;
+using Caltavio.VidSeg.Client.Native.Service;
+
+namespace Caltavio.VidSeg.Client.Native.Controller
+{
+    public class SystemController : Helper.Controller.ControllerBase
+    {
+        private readonly ResponseService responseService;
+        private readonly SessionService sessionService;
+        private readonly ILogger logger;
+
+
+        public SystemController(ResponseService responseService, SessionService sessionService, ILogger logger)
+        {
+            this.responseService = responseService;
+            this.sessionService = sessionService;
+            this.logger = logger;
+        }
+
+        [Description("Retrieve native client version")]
+        [Produce(ResponseStatus.Ok)]
+        [Produce(ResponseStatus.BadRequest, code: 120)]
+        public async Task<IClientResponse<VersionResponse>> Version(VersionRequest request)
+        {
+            logger.Information("receiving version from client: " + request.FrontendVersion);
+            var versionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
+
+            var v = new VersionResponse
+            {
+                Version = versionInfo.FileVersion, Compatible = true
+            };
+            return this.Ok(v);
+        }
+    }
+}

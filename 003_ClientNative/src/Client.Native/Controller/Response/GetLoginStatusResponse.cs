@@ -1,0 +1,7 @@
+namespace Caltavio.VidSeg.Client.Native.Controller.Response
+{
+    public class GetLoginStatusResponse
+    {
+        public bool IsLoggedIn { get; set; }
+    }
+}

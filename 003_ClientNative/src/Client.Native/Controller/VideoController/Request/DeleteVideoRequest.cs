@@ -1,0 +1,14 @@
+using Caltavio.VidSeg.Client.Helper.Controller;
+using Caltavio.VidSeg.Client.Native.SharedEntity;
+using System.ComponentModel;
+
+#nullable enable
+
+namespace Caltavio.VidSeg.Client.Native.Controller.Request
+{
+    public class DeleteVideoRequest : IClientRequest
+    {
+        [Description("Only `Id` field is accepted")]
+        public ProcessFileEntity[]? Videos { get; set; }
+    }
+}

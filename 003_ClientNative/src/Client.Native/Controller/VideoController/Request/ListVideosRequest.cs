@@ -1,0 +1,8 @@
+using Caltavio.VidSeg.Client.Helper.Controller;
+
+namespace Caltavio.VidSeg.Client.Native.Controller.Request
+{
+    public class ListVideosRequest : IClientRequest
+    {
+    }
+}

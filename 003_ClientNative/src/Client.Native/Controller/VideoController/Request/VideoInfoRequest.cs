@@ -1,0 +1,11 @@
+using Caltavio.VidSeg.Client.Helper.Controller;
+
+#nullable enable
+
+namespace Caltavio.VidSeg.Client.Native.Controller.Request
+{
+    public class VideoInfoRequest : IClientRequest
+    {
+        public string? Id { get; set; }
+    }
+}

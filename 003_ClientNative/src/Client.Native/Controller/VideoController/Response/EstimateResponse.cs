@@ -1,0 +1,9 @@
+#nullable enable
+
+namespace Caltavio.VidSeg.Client.Native.Controller.Response
+{
+    public class EstimateResponse
+    {
+        public long FileSize { get; set; }
+    }
+}

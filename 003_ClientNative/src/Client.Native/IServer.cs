@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Caltavio.VidSeg.Client.Native
+{
+    public interface IServer: IDisposable
+    {
+        Task StartServerAsync(MessageHandler messageHandler);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Caltavio.VidSeg.Client.Native.Service
+{
+    public interface IHardwareService
+    {
+        string GetMachineGuid();
+    }
+}
