@@ -22,3 +22,11 @@ public class RefVar<T> where T : IRefVarTypeBase
         }
     }
 }
+
+public interface IRefVarTypeBase
+{
+}
+
+public class RBitmap : IRefVarTypeBase
+{
+}

@@ -30,16 +30,16 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
             //frame settle
             var select = detailLevel switch
             {
-                GranularityEnum.Small => GetFirstFrameReserved(.3),
-                GranularityEnum.Normal => GetFirstFrameReserved(1),
-                GranularityEnum.None => "select=key",
+                GranularityEnum.AtMost300ms => GetFirstFrameReserved(.3),
+                GranularityEnum.AtMost1s => GetFirstFrameReserved(1),
+                GranularityEnum.KeyframeOnly => "select=key",
                 _ => throw new ArgumentOutOfRangeException(),
             };
 
             var v = select +
                 (ScaleWidth == null && ScaleHeight == null ? string.Empty : $",scale={ScaleWidth}:{ScaleHeight}:force_original_aspect_ratio=decrease");
 
-            return $" -vf \"{v}\" -an -q:v 1 -vsync 0 \"{targetDir.FullName}\\{OutputPrefix}-%02d.jpg\"";
+            return $" -vf \"{v}\" -an -q:v 1 -vsync 0 -threads 1 \"{Path.Combine(targetDir.FullName, $"{OutputPrefix}-%02d.jpg")}\"";
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
         public static IEnumerable<FrameFileEntity> AnalyzeLog(FileInfo logPath, DirectoryInfo exportPath, string picPrefix)
         {
             var regSelect = new Regex(@"n:[0-9.]+ pts:[0-9.]+ t:(?<time>[0-9.]+) key:(?<key>[01]?)");
-            var regWriting = new Regex(@"\[image2 .*\] Opening '" + Regex.Escape(exportPath.FullName) + @"\\(?<filename>" + picPrefix + @".*\.jpg)' for writing");
+            var regWriting = new Regex(@"\[image2 .*\] Opening '" + Regex.Escape(exportPath.FullName + Path.DirectorySeparatorChar) + @"(?<filename>" + picPrefix + @".*\.jpg)' for writing");
             var log = File.ReadAllLines(logPath.FullName);
             double lastSelect = 0;
             bool lastIsKey = false;

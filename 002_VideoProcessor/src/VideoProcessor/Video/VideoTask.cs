@@ -34,7 +34,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
             this.manipulation = manipulation ?? new SlaveManipulation(this.configure.AlgoServerUrl, this.configure.CombinedToken, null);
             this.logger = logger ?? Serilog.Core.Logger.None;
 
-            videoService = new ExtractService();
+            videoService = new ExtractService(new ProcessExecutor { FfmpegExePath = configure.FfmpegBinaryPath });
 
             this.manipulation.OnProcessException += (s, e) => { OnProcessException?.Invoke(s, e); };
         }
@@ -93,7 +93,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
             void OnAnalyzeProgress(double value) => ReportProgress(40, 60, value);
             void ReportProgress(int baseProgress, int length, double prog) => progress?.Invoke((baseProgress + prog * length) / 100);
 
-            var analyzeGranularity = pars.Granularity ?? GranularityEnum.None;
+            var analyzeGranularity = pars.Granularity ?? GranularityEnum.KeyframeOnly;
 
             if (!framesStorageDirectory.Exists) framesStorageDirectory.Create();
 
