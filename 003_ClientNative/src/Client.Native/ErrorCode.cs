@@ -57,3 +57,22 @@ namespace Caltavio.VidSeg.Client.Native
         public const int UnknownIssue = 199;
     }
 }
+
+namespace Caltavio.VidSeg.Client.Native
+{
+    /// <summary>
+    /// The codes ActivityStorageController answers with, from the <see cref="ErrorCode"/> table.
+    /// </summary>
+    public static class ResponseCode
+    {
+        public const int ActivityStorageUnknownFormatVideo = ErrorCode.NotVideo;
+
+        public const int ActivityStorageTooMuchVideos = ErrorCode.TooMuchVideos;
+
+        public const int ParsingSubtitleFailed = ErrorCode.BadFileStructure;
+
+        public const int UnknownSubTypeToImport = ErrorCode.UnrecognizedType;
+
+        public const int InvalidArgument = ErrorCode.ArgumentOutOfRange;
+    }
+}

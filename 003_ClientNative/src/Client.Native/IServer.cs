@@ -8,3 +8,14 @@ namespace Caltavio.VidSeg.Client.Native
         Task StartServerAsync(MessageHandler messageHandler);
     }
 }
+
+namespace Caltavio.VidSeg.Client.Native
+{
+    public interface IHttpServiceServer : IServer
+    {
+    }
+
+    public interface IWebSocketServiceServer : IServer
+    {
+    }
+}

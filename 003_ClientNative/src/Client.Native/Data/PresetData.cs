@@ -20,13 +20,13 @@ namespace Caltavio.VidSeg.Client.Data
                 Description = "适合绝大部分的vlog、电影、电视、动画片等类型的视频。",
                 Parameters = new ImageProcessParameters
                 (
-                    Granularity: GranularityEnum.Coarse,
-                    MinSeparation: 5000,
-                    MaxOutToIn: 10,
-                    MaxSuggestion: 100,
-                    Threshold: 80,
-                    UseOrbDiff: false,
-                    MinDurationInMs: 5000
+                    granularity: GranularityEnum.KeyframeOnly,
+                    differentTypeMinDifference: 5000,
+                    sameTypeMaxDifference: 10,
+                    similarTypeMaxDifference: 100,
+                    smoothTypeMinValue: 80,
+                    isSameCombined: false,
+                    shortNoneCombiningMaxDurationInMs: 5000
                 )
             },
             new PresetEntity
@@ -35,13 +35,13 @@ namespace Caltavio.VidSeg.Client.Data
                 Description = "重点提取视频中的PPT画面。适用于网课、发布会等以播放PPT为主要内容的视频。",
                 Parameters = new ImageProcessParameters
                 (
-                    Granularity: GranularityEnum.Fine,
-                    MinSeparation: 1000,
-                    MaxOutToIn: 3,
-                    MaxSuggestion: 50,
-                    Threshold: 85,
-                    UseOrbDiff: true,
-                    MinDurationInMs: 3000
+                    granularity: GranularityEnum.AtMost300ms,
+                    differentTypeMinDifference: 1000,
+                    sameTypeMaxDifference: 3,
+                    similarTypeMaxDifference: 50,
+                    smoothTypeMinValue: 85,
+                    isSameCombined: true,
+                    shortNoneCombiningMaxDurationInMs: 3000
                 )
             },
 
@@ -51,13 +51,13 @@ namespace Caltavio.VidSeg.Client.Data
                 Description = "适合使用了稳定器、三脚架拍摄的视频，将自动合并大量的重复画面。分出来的段落较多，备选图少。",
                 Parameters = new ImageProcessParameters
                 (
-                    Granularity: GranularityEnum.Middle,
-                    MinSeparation: 3000,
-                    MaxOutToIn: 20,
-                    MaxSuggestion: 80,
-                    Threshold: 80,
-                    UseOrbDiff: true,
-                    MinDurationInMs: 500
+                    granularity: GranularityEnum.AtMost1s,
+                    differentTypeMinDifference: 3000,
+                    sameTypeMaxDifference: 20,
+                    similarTypeMaxDifference: 80,
+                    smoothTypeMinValue: 80,
+                    isSameCombined: true,
+                    shortNoneCombiningMaxDurationInMs: 500
                 )
             },
 
@@ -67,13 +67,13 @@ namespace Caltavio.VidSeg.Client.Data
                 Description = "适合转换手持拍摄的视频，会排除抖动带来的误判。分出来的段落少，备选图多。但不会合并相似图片。",
                 Parameters = new ImageProcessParameters
                 (
-                    Granularity: GranularityEnum.Coarse,
-                    MinSeparation: 5000,
-                    MaxOutToIn: 30,
-                    MaxSuggestion: 120,
-                    Threshold: 80,
-                    UseOrbDiff: false,
-                    MinDurationInMs: 3000
+                    granularity: GranularityEnum.KeyframeOnly,
+                    differentTypeMinDifference: 5000,
+                    sameTypeMaxDifference: 30,
+                    similarTypeMaxDifference: 120,
+                    smoothTypeMinValue: 80,
+                    isSameCombined: false,
+                    shortNoneCombiningMaxDurationInMs: 3000
                 )
             },
 
@@ -83,13 +83,13 @@ namespace Caltavio.VidSeg.Client.Data
                 Description = "适合转换“连续静态图片播放”类型的的视频。",
                 Parameters = new ImageProcessParameters
                 (
-                    Granularity: GranularityEnum.Middle,
-                    MinSeparation: 1000,
-                    MaxOutToIn: 3,
-                    MaxSuggestion: 15,
-                    Threshold: 85,
-                    UseOrbDiff: true,
-                    MinDurationInMs: 500
+                    granularity: GranularityEnum.AtMost1s,
+                    differentTypeMinDifference: 1000,
+                    sameTypeMaxDifference: 3,
+                    similarTypeMaxDifference: 15,
+                    smoothTypeMinValue: 85,
+                    isSameCombined: true,
+                    shortNoneCombiningMaxDurationInMs: 500
                 )
             },
         };

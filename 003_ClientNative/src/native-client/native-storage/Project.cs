@@ -48,8 +48,8 @@ namespace Caltavio.VidSeg.Client.Native.Storage
             AnalyzedDataFile = Fs.FileInfo.FromFileName(Path.Combine(basePath, "analyzed.json"));
 
             Status = AnalyzedDataFile.Exists && FrameInfoFile.Exists && EditorDataFile.Exists
-                ? ProcessStatus.Completed
-                : ProcessStatus.Initial;
+                ? ProcessStatus.Processed
+                : ProcessStatus.Ready;
         }
 
         public string Id { get; }

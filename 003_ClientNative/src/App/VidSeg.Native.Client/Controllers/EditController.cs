@@ -469,6 +469,21 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 fileSize) * 100)) / 100;
         }
 
+        private async Task<int> GetScale(Project pathInfo, string filePath, TimeSpan start, TimeSpan end, float fps,
+            int width, int fileSize)
+        {
+            List<(long size, int width)> tryData = new List<(long size, int width)>();
+            foreach (var scale in new[] { width / 4, width / 2 })
+            {
+                string gifPath = pathInfo.GetGifPath(start, end, fps, scale, fileSize);
+                await videoService.ExtractGif(filePath, start, end, fps, scale, gifPath);
+                tryData.Add((fileSize: fs.FileInfo.FromFileName(gifPath).Length, scale));
+            }
+
+            return (int)Math.Floor(await GetIdealValue(tryData[0].size, tryData[1].size, tryData[0].width,
+                tryData[1].width, fileSize));
+        }
+
         private enum GifProcessType
         {
             NoCalc,
