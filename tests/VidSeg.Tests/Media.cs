@@ -10,7 +10,7 @@ namespace VidSeg.Tests
         private static readonly Lazy<string> video = new Lazy<string>(() =>
         {
             var path = Path.Combine(NewDirectory(), "video.mp4");
-            Ffmpeg($"-f lavfi -i testsrc=duration=4:size=320x240:rate=10 -f lavfi -i sine=duration=4 -c:v mpeg4 -g 20 -c:a aac -shortest \"{path}\"");
+            Ffmpeg($"-f lavfi -i testsrc=duration=4:size=320x240:rate=25 -f lavfi -i sine=duration=4 -c:v mpeg4 -g 50 -c:a aac -shortest \"{path}\"");
             return path;
         });
 

@@ -46,7 +46,7 @@ namespace VidSeg.Tests
             var info = await service.ExtractVideoInfo(Media.Video);
             Assert.Equal(320, info.Width);
             Assert.Equal(240, info.Height);
-            Assert.Equal(10f, info.Fps);
+            Assert.Equal(25f, info.Fps);
             Assert.InRange(info.Duration.TotalSeconds, 3.9, 4.1);
 
             var dir = Media.NewDirectory();
@@ -91,7 +91,7 @@ namespace VidSeg.Tests
         public async Task SlaveHandlerRunsImageCommandsOnFrames()
         {
             var dir = Media.NewDirectory();
-            Media.Ffmpeg($"-i \"{Media.Video}\" -vf select='eq(n\\,0)+eq(n\\,25)' -vsync 0 \"{Path.Combine(dir, "f-%d.jpg")}\"");
+            Media.Ffmpeg($"-i \"{Media.Video}\" -vf select='eq(n\\,0)+eq(n\\,60)' -vsync 0 \"{Path.Combine(dir, "f-%d.jpg")}\"");
             var handler = new SlaveProcessHandler();
             handler.SetBasePath(new DirectoryInfo(dir));
 
