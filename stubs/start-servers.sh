@@ -1,19 +1,21 @@
 #!/bin/sh
-# Starts the stand-ins of the maker's servers (stubs/Servers) in the background on localhost:44356, 44316 and 44364,
-# with a self-signed certificate for localhost that this machine and Mono (cert-sync) trust. Run as root.
+# Starts the stand-ins of the maker's servers (stubs/Servers) in the background on localhost:44356, 44316 and 44364.
+# Their certificate for localhost is made once a machine (in /etc/vidseg-standins) and trusted by the machine and by
+# Mono (cert-sync). Run as root.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
+certs=/etc/vidseg-standins
 state=$here/Servers/obj/standins
-mkdir -p "$state"
-if [ ! -f "$state/localhost.crt" ]; then
+mkdir -p "$certs" "$state"
+if [ ! -f "$certs/localhost.crt" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 825 -subj "/CN=localhost" \
-        -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" -keyout "$state/localhost.key" -out "$state/localhost.crt" 2>/dev/null
+        -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" -keyout "$certs/localhost.key" -out "$certs/localhost.crt" 2>/dev/null
+    cp "$certs/localhost.crt" /usr/local/share/ca-certificates/vidseg-localhost.crt
+    update-ca-certificates >/dev/null
+    cert-sync --quiet /etc/ssl/certs/ca-certificates.crt
 fi
-cp "$state/localhost.crt" /usr/local/share/ca-certificates/vidseg-localhost.crt
-update-ca-certificates >/dev/null
-cert-sync --quiet /etc/ssl/certs/ca-certificates.crt
 dotnet build -nologo -v q -c Release -o "$state/bin" "$here/Servers/VidSeg.StandIns.csproj"
-nohup dotnet "$state/bin/VidSeg.StandIns.dll" "$state/localhost.crt" "$state/localhost.key" > "$state/log.txt" 2>&1 &
+nohup dotnet "$state/bin/VidSeg.StandIns.dll" "$certs/localhost.crt" "$certs/localhost.key" > "$state/log.txt" 2>&1 &
 for i in $(seq 1 60); do
     if curl -sk -o /dev/null https://localhost:44364/; then exit 0; fi
     sleep 1
