@@ -1,8 +1,9 @@
 #!/bin/sh
 # Starts the stand-ins of the maker's servers (stubs/Servers) in the background on localhost:44356, 44316 and 44364.
 # Their certificate for localhost is made once a machine (in /etc/vidseg-standins) and trusted by the machine and by
-# Mono (cert-sync). Run as root.
+# Mono (cert-sync). Returns at once when they already answer. Run as root.
 set -e
+if curl -sk -o /dev/null https://localhost:44364/; then exit 0; fi
 here=$(cd "$(dirname "$0")" && pwd)
 certs=/etc/vidseg-standins
 state=$here/Servers/obj/standins

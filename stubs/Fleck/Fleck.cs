@@ -26,7 +26,7 @@ namespace Fleck
         public ConnectionNotAvailableException(string message) : base(message) { }
     }
 
-    public class WebSocketServer : IDisposable
+    public class WebSocketServer
     {
         private readonly WebSocketSharp.Server.WebSocketServer server;
 
@@ -37,11 +37,13 @@ namespace Fleck
 
         public void Start(Action<IWebSocketConnection> config)
         {
-            server.AddWebSocketService<Connection>("/", connection => config(connection));
+            server.AddWebSocketService<Connection>("/", connection =>
+            {
+                connection.IgnoreExtensions = true; // Fleck negotiates no extension
+                config(connection);
+            });
             server.Start();
         }
-
-        public void Dispose() => server.Stop();
 
         private class Connection : WebSocketBehavior, IWebSocketConnection, IWebSocketConnectionInfo
         {
@@ -51,7 +53,7 @@ namespace Fleck
             Action IWebSocketConnection.OnClose { get => onClose; set => onClose = value; }
             Action<string> IWebSocketConnection.OnMessage { get => onMessage; set => onMessage = value; }
             public IWebSocketConnectionInfo ConnectionInfo => this;
-            public int ClientPort => Context.UserEndPoint.Port;
+            public int ClientPort { get; private set; } // taken when the connection opens, as Fleck does at its handshake
 
             public Task Send(string message)
             {
@@ -62,7 +64,11 @@ namespace Fleck
                 return done.Task;
             }
 
-            protected override void OnOpen() => onOpen();
+            protected override void OnOpen()
+            {
+                ClientPort = Context.UserEndPoint.Port;
+                onOpen();
+            }
             protected override void OnClose(CloseEventArgs e) => onClose();
             protected override void OnMessage(MessageEventArgs e) => onMessage(e.Data);
         }

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.WebSockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -201,11 +203,16 @@ namespace VidSeg.Tests
             var id = await UploadVideo();
             using (var socket = await Connect())
             {
+                using (var closed = await Connect())
+                    await closed.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                await Task.Delay(500);
                 await Send(socket, new { Command = "ListVideosRequest", Id = 7, Request = new { } });
                 var response = await Receive(socket, "ListVideosResponse");
                 Assert.Equal(7, (int)response["Id"]);
                 Assert.Equal(200, (int)response["StatusCode"]);
                 Assert.Contains(response["Response"]["Videos"], a => (string)a["Id"] == id);
+                await Send(socket, new { Command = "VersionRequest", Id = 8, Request = new { } });
+                Assert.Equal(8, (int)(await Receive(socket, "VersionResponse"))["Id"]);
             }
         }
     }

@@ -56,10 +56,7 @@ namespace Caltavio.VidSeg.Client.Native
 
         public const int UnknownIssue = 199;
     }
-}
 
-namespace Caltavio.VidSeg.Client.Native
-{
     /// <summary>
     /// The codes ActivityStorageController answers with, from the <see cref="ErrorCode"/> table.
     /// </summary>

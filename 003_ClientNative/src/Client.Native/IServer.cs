@@ -7,10 +7,7 @@ namespace Caltavio.VidSeg.Client.Native
     {
         Task StartServerAsync(MessageHandler messageHandler);
     }
-}
 
-namespace Caltavio.VidSeg.Client.Native
-{
     public interface IHttpServiceServer : IServer
     {
     }

@@ -8,7 +8,7 @@ namespace Caltavio.VidSeg.VideoProcessor.ImageAlgorithm
     /// <summary>
     /// Perceptual hash (pHash): greyscale 32x32, DCT, the 8x8 lowest frequencies compared with their median.
     /// </summary>
-    public static class ImageHashing
+    internal static class ImageHashing
     {
         private const int Size = 32;
         private const int HashSize = 8;
@@ -34,25 +34,33 @@ namespace Caltavio.VidSeg.VideoProcessor.ImageAlgorithm
                     g.DrawImage(image, 0, 0, Size, Size);
                 }
                 for (int y = 0; y < Size; y++)
+                {
                     for (int x = 0; x < Size; x++)
                     {
                         var c = small.GetPixel(x, y);
                         grey[y, x] = 0.299 * c.R + 0.587 * c.G + 0.114 * c.B;
                     }
+                }
             }
 
             var dct = new double[HashSize * HashSize];
             for (int v = 0; v < HashSize; v++)
+            {
                 for (int u = 0; u < HashSize; u++)
                 {
                     double sum = 0;
                     for (int y = 0; y < Size; y++)
+                    {
                         for (int x = 0; x < Size; x++)
+                        {
                             sum += grey[y, x]
                                 * Math.Cos((2 * x + 1) * u * Math.PI / (2 * Size))
                                 * Math.Cos((2 * y + 1) * v * Math.PI / (2 * Size));
+                        }
+                    }
                     dct[v * HashSize + u] = sum;
                 }
+            }
 
             var median = dct.Skip(1).OrderBy(d => d).ElementAt((dct.Length - 1) / 2);
             return dct.Select(d => d > median).ToArray();
