@@ -3,7 +3,8 @@
 # Their certificate for localhost is made once a machine (in /etc/vidseg-standins) and trusted by the machine and by
 # Mono (cert-sync). Returns at once when they already answer. Run as root.
 set -e
-if curl -sk -o /dev/null https://localhost:44364/; then exit 0; fi
+answering() { curl -sk -o /dev/null https://localhost:44364/; }
+if answering; then exit 0; fi
 here=$(cd "$(dirname "$0")" && pwd)
 certs=/etc/vidseg-standins
 state=$here/Servers/obj/standins
@@ -18,7 +19,7 @@ fi
 dotnet build -nologo -v q -c Release -o "$state/bin" "$here/Servers/VidSeg.StandIns.csproj"
 nohup dotnet "$state/bin/VidSeg.StandIns.dll" "$certs/localhost.crt" "$certs/localhost.key" > "$state/log.txt" 2>&1 &
 for i in $(seq 1 60); do
-    if curl -sk -o /dev/null https://localhost:44364/; then exit 0; fi
+    if answering; then exit 0; fi
     sleep 1
 done
 cat "$state/log.txt"
