@@ -10,6 +10,7 @@ namespace Fleck
     public interface IWebSocketConnectionInfo
     {
         int ClientPort { get; }
+        string Origin { get; }
     }
 
     public interface IWebSocketConnection
@@ -19,6 +20,7 @@ namespace Fleck
         Action<string> OnMessage { get; set; }
         IWebSocketConnectionInfo ConnectionInfo { get; }
         Task Send(string message);
+        void Close();
     }
 
     public class ConnectionNotAvailableException : Exception
@@ -26,7 +28,7 @@ namespace Fleck
         public ConnectionNotAvailableException(string message) : base(message) { }
     }
 
-    public class WebSocketServer
+    public class WebSocketServer : IDisposable
     {
         private readonly WebSocketSharp.Server.WebSocketServer server;
 
@@ -45,6 +47,8 @@ namespace Fleck
             server.Start();
         }
 
+        public void Dispose() => server.Stop();
+
         private class Connection : WebSocketBehavior, IWebSocketConnection, IWebSocketConnectionInfo
         {
             private Action onOpen = () => { }, onClose = () => { };
@@ -54,6 +58,7 @@ namespace Fleck
             Action<string> IWebSocketConnection.OnMessage { get => onMessage; set => onMessage = value; }
             public IWebSocketConnectionInfo ConnectionInfo => this;
             public int ClientPort { get; private set; } // taken when the connection opens, as Fleck does at its handshake
+            public string Origin => Context.Origin;
 
             public Task Send(string message)
             {
@@ -63,6 +68,8 @@ namespace Fleck
                 SendAsync(message, sent => done.TrySetResult(sent));
                 return done.Task;
             }
+
+            public void Close() => Context.WebSocket.Close();
 
             protected override void OnOpen()
             {

@@ -56,6 +56,9 @@ namespace VidSeg.Tests
             Assert.Contains(result.Frames.Skip(1), a => a.PixelDiff > 0);
             Assert.Equal(1.0, progress.Last());
             Assert.Equal(result.Frames.Length, result.Sections.Length);
+            var missing = task.ProcessImages(directory, Parameters(0), null, new[] { new FrameFileEntity { FileName = "missing.jpg" } }, null);
+            Assert.Same(missing, await Task.WhenAny(missing, Task.Delay(30000)));
+            await Assert.ThrowsAnyAsync<Exception>(() => missing);
             Assert.Equal("Hello", result.Sections[0].Text);
 
             frames.Write(project);

@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -35,6 +37,16 @@ namespace VidSeg.Tests
             (status, body) = await Upload(text);
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.Equal(113, (int)body["ErrorCode"]);
+
+            var count = (await Post("ListVideos", new { })).body["Videos"].Count();
+            using (var client = new TcpClient("localhost", 16661))
+            {
+                var cut = Encoding.ASCII.GetBytes("POST /api/UploadVideo HTTP/1.1\r\nHost: localhost\r\nContent-Type: multipart/form-data; boundary=b\r\nContent-Length: 100000\r\n\r\n"
+                    + "--b\r\nContent-Disposition: form-data; name=\"File\"; filename=\"cut.mp4\"\r\n\r\n" + new string('x', 1000));
+                client.GetStream().Write(cut, 0, cut.Length);
+            }
+            await Task.Delay(1000);
+            Assert.Equal(count, (await Post("ListVideos", new { })).body["Videos"].Count());
         }
 
         [Fact]
@@ -143,12 +155,14 @@ namespace VidSeg.Tests
 
             var (_, byFps) = await Post("Gif", new { Id = await UploadVideo(), Start = 0, End = 1000, FileSize = 80000 });
             Assert.InRange((int)byFps["FileSize"], 1, Math.Min(80000, (int)plain["FileSize"] - 1));
+            Assert.InRange((float)byFps["Fps"], 1, 24.99f);
 
             var id = await UploadVideo();
             var (_, byWidth) = await Post("Gif", new { Id = id, Start = 0, End = 1000, Fps = 10, FileSize = 15000 });
             Assert.InRange((int)byWidth["FileSize"], 1, 15000);
             var gif = File.ReadAllBytes(Path.Combine(program.Storage, id, (string)byWidth["Uri"]));
             Assert.InRange(BitConverter.ToUInt16(gif, 6), 80, 319);
+            Assert.Equal(BitConverter.ToUInt16(gif, 6), (int)byWidth["Width"]);
 
             var (_, error) = await Post("Gif", new { Id = id, Start = 0, End = 1000, Fps = 10, Width = 320, FileSize = 1000 });
             Assert.Equal(111, (int)error["ErrorCode"]);

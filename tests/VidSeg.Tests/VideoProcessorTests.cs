@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -14,7 +15,7 @@ namespace VidSeg.Tests
     public class VideoProcessorTests
     {
         private const string Srt = "1\n00:00:00,500 --> 00:00:01,800\nHello\n\n2\n00:00:02,000 --> 00:00:03,250\nSecond line\ncontinued\n";
-        private const string Vtt = "WEBVTT\n\n00:00:00.500 --> 00:00:01.800\nHello\n\n00:00:02.000 --> 00:00:03.250\nWorld\n";
+        private const string Vtt = "WEBVTT\n\n00:00:00.500 --> 00:00:01.800\nHello\n\n00:02.000 --> 00:03.250 align:start position:10%\nWorld\n";
 
         [Fact]
         public void SubtitlesParseByExtensionAndByType()
@@ -32,6 +33,7 @@ namespace VidSeg.Tests
             var byVtt = SubtitleParser.GetSubtitle(Vtt, SubtitleTypeEnum.Vtt);
             Assert.Equal(new[] { "Hello", "World" }, byVtt.Select(a => a.Text));
             Assert.Equal(TimeSpan.FromSeconds(2), byVtt[1].StartTime);
+            Assert.Equal(TimeSpan.FromMilliseconds(3250), byVtt[1].EndTime);
 
             var ass = new FileInfo(Path.Combine(dir, "a.ass"));
             File.WriteAllText(ass.FullName, Srt);
@@ -39,9 +41,13 @@ namespace VidSeg.Tests
             Assert.Throws<NotSupportedException>(() => SubtitleParser.GetSubtitle(Srt, SubtitleTypeEnum.None));
         }
 
+        /// <summary>A machine whose culture writes decimals with a comma.</summary>
+        private static void UseCommaDecimalCulture() => CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+
         [Fact]
         public async Task ExtractServiceReadsInfoAndCutsGifAndClip()
         {
+            UseCommaDecimalCulture();
             var service = new ExtractService();
             var info = await service.ExtractVideoInfo(Media.Video);
             Assert.Equal(320, info.Width);
@@ -53,19 +59,23 @@ namespace VidSeg.Tests
             var text = Path.Combine(dir, "notes.txt");
             File.WriteAllText(text, "not a video");
             await Assert.ThrowsAsync<FormatException>(() => service.ExtractVideoInfo(text));
+            var slow = Path.Combine(dir, "slow.mp4");
+            Media.Ffmpeg($"-f lavfi -i testsrc=duration=1:size=160x120:rate=12.5 -c:v mpeg4 \"{slow}\"");
+            Assert.Equal(12.5f, (await service.ExtractVideoInfo(slow)).Fps);
 
             var gif = Path.Combine(dir, "gifs", "a.gif");
-            await service.ExtractGif(Media.Video, 1, 2, 5, 160, gif);
+            await service.ExtractGif(Media.Video, 1, 2, 5.5f, 160, gif);
             Assert.True(new FileInfo(gif).Length > 0);
 
             var clip = Path.Combine(dir, "clips", "a.mp4");
-            await service.ExtractVideo(Media.Video, 1, 3, clip, "mpeg4");
+            await service.ExtractVideo(Media.Video, 0.5f, 2.5f, clip, "mpeg4");
             Assert.InRange((await service.ExtractVideoInfo(clip)).Duration.TotalSeconds, 1.9, 2.1);
         }
 
         [Fact]
         public async Task FramesAreExtractedWithTimingsPerGranularity()
         {
+            UseCommaDecimalCulture();
             var counts = new int[3];
             var levels = new[] { GranularityEnum.KeyframeOnly, GranularityEnum.AtMost1s, GranularityEnum.AtMost300ms };
             for (int i = 0; i < levels.Length; i++)
@@ -81,7 +91,7 @@ namespace VidSeg.Tests
                 Assert.Equal(TimeSpan.Zero, frames.Files[0].Timing);
                 Assert.True(frames.Files[0].IsKeyFrame);
                 Assert.Equal(frames.Files.Select(f => f.Timing).OrderBy(t => t), frames.Files.Select(f => f.Timing));
-                Assert.True(frames.Files.Last().Timing > TimeSpan.Zero);
+                Assert.InRange(frames.Files.Last().Timing.TotalSeconds, 0.1, 4);
                 counts[i] = frames.Files.Length;
             }
             Assert.True(counts[0] < counts[1] && counts[1] < counts[2], string.Join(",", counts));

@@ -3,6 +3,7 @@ using Serilog;
 using Caltavio.VidSeg.Contracts.Data;
 using Caltavio.VidSeg.Contracts.Reciprocity;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
@@ -33,16 +34,27 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
 
         public async Task<FrameAnalyzeResult> ProcessImages(DirectoryInfo basePath, FrameFileEntity[] files, SubtitleEntity[] subtitles, ImageProcessParameters parameters, Action<double> progress = null)
         {
+            EventHandler<double> onProgress = (_, prog) =>
+            {
+                progress?.Invoke(prog);
+            };
             if (processHandler is SlaveProcessHandler slaveHandler)
             {
-                slaveHandler.OnProgress += (_, prog) =>
-                {
-                    progress?.Invoke(prog);
-                };
+                slaveHandler.OnProgress += onProgress;
                 slaveHandler.SetBasePath(basePath);
             }
-            var result = await RemoteProcess<FrameAnalyzeResult>("Process", JsonConvert.SerializeObject(new InitialProcessEntity(files, subtitles, parameters, combinedToken)));
-            return result;
+            try
+            {
+                var result = await RemoteProcess<FrameAnalyzeResult>("Process", JsonConvert.SerializeObject(new InitialProcessEntity(files, subtitles, parameters, combinedToken)));
+                return result;
+            }
+            finally
+            {
+                if (processHandler is SlaveProcessHandler handler)
+                {
+                    handler.OnProgress -= onProgress;
+                }
+            }
         }
 
         public async Task<Section[]> ApplyParameters(FrameAnalyzeEntity[] frames, SubtitleEntity[] subtitles, ImageProcessParameters parameters)
@@ -61,9 +73,17 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
             var instanceId = Guid.NewGuid().ToString();
             ClientWebSocket webSocket = new ClientWebSocket();
             var tcs = new TaskCompletionSource<TResult>();
-            await webSocket.ConnectAsync(new Uri(algoServerUrl), CancellationToken.None);
-            var cmdEntity = new CommandEntity(Interlocked.Increment(ref id), instanceId, cmd, pars);
-            await SendMessage(webSocket, cmdEntity);
+            try
+            {
+                await webSocket.ConnectAsync(new Uri(algoServerUrl), CancellationToken.None);
+                var cmdEntity = new CommandEntity(Interlocked.Increment(ref id), instanceId, cmd, pars);
+                await SendMessage(webSocket, cmdEntity);
+            }
+            catch
+            {
+                webSocket.Dispose();
+                throw;
+            }
 
             var cts = new CancellationTokenSource();
             await Task.Factory.StartNew(async () =>
@@ -74,7 +94,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
                     var arraySegment = new ArraySegment<byte>(buffer);
                     byte[] byteResult = null;
                     bool endOfMessage = true;
-                    while (tcs.Task.Status != TaskStatus.RanToCompletion)
+                    while (!tcs.Task.IsCompleted)
                     {
                         var responseResult = await webSocket.ReceiveAsync(arraySegment, cts.Token);
                         //accumulate byte if segment is not end of message
@@ -93,6 +113,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
                 }
                 catch (Exception ex)
                 {
+                    tcs.TrySetException(ex);
                     OnProcessException?.Invoke(this, ex);
                 }
                 finally
@@ -100,11 +121,14 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
                     try
                     {
                         await webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                        webSocket.Dispose();
                     }
                     catch (Exception ex)
                     {
                         OnProcessException?.Invoke(this, ex);
+                    }
+                    finally
+                    {
+                        webSocket.Dispose();
                     }
                 }
             }, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
@@ -143,11 +167,11 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
                 case nameof(IProcessHandler.PHashSimilarity):
                     {
                         var res = await processHandler.PHashSimilarity(GetVar(0), GetVar(1));
-                        return (command, new[] { res.ToString() });
+                        return (command, new[] { res.ToString(CultureInfo.InvariantCulture) });
                     }
                 case "Progress":
                     {
-                        await processHandler.ReportProgress(double.Parse(command.Parameters[0]));
+                        await processHandler.ReportProgress(double.Parse(command.Parameters[0], CultureInfo.InvariantCulture));
                         return (command, null);
                     }
                 case "Result":

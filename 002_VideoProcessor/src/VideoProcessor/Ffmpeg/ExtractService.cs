@@ -3,10 +3,12 @@ using Caltavio.VidSeg.Contracts.Reciprocity;
 using Caltavio.VidSeg.VideoProcessor.Model;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using static System.FormattableString;
 
 namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
 {
@@ -50,7 +52,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
                     var m = reTime.Match(line);
                     if (m.Success)
                     {
-                        var ts = TimeSpan.Parse(m.Groups["time"].Value);
+                        var ts = TimeSpan.Parse(m.Groups["time"].Value, CultureInfo.InvariantCulture);
                         var current = ts.TotalMilliseconds;
                         onProgress?.Invoke(current / duration);
                     }
@@ -59,7 +61,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
                         m = reDuration.Match(line);
                         if (m.Success)
                         {
-                            var ts = TimeSpan.Parse(m.Groups["duration"].Value);
+                            var ts = TimeSpan.Parse(m.Groups["duration"].Value, CultureInfo.InvariantCulture);
                             duration = ts.TotalMilliseconds;
                         }
                     }
@@ -74,10 +76,10 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
                 directory.Create();
             }
             var sarg = $" -hide_banner -n -i \"{filePath}\"" +
-                $" -ss {start}" +
-                $" -t {end - start}" +
+                Invariant($" -ss {start}") +
+                Invariant($" -t {end - start}") +
                 $" -f gif" +
-                $" -filter_complex \"fps={fps:0.00},scale={width}:-1\"" +
+                Invariant($" -filter_complex \"fps={fps:0.00},scale={width}:-1\"") +
                 $" \"{gifPath}\"";
             await processExecutor.ExecuteAsync(sarg);
         }
@@ -90,8 +92,8 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
                 directory.Create();
             }
             var sarg = $" -hide_banner -n" +
-                $" -ss {start}" +
-                $" -t {end - start}" +
+                Invariant($" -ss {start}") +
+                Invariant($" -t {end - start}") +
                 $" -i \"{filePath}\" -c:v {encodeType} -c:a aac -b:v 4M" +
                 $" \"{videoPath}\"";
             await processExecutor.ExecuteAsync(sarg);
@@ -121,14 +123,14 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
 
             try
             {
-                var duration = TimeSpan.Parse(durationMatch.Groups["duration"].Value);
-                var startRate = float.Parse(durationMatch.Groups["start"].Value);
+                var duration = TimeSpan.Parse(durationMatch.Groups["duration"].Value, CultureInfo.InvariantCulture);
+                var startRate = float.Parse(durationMatch.Groups["start"].Value, CultureInfo.InvariantCulture);
                 var kbs = int.Parse(durationMatch.Groups["bitrate"].Value);
 
                 var encoder = videoMatch.Groups["encoder"].Value;
                 var width = int.Parse(videoMatch.Groups["width"].Value);
                 var height = int.Parse(videoMatch.Groups["height"].Value);
-                var fps = float.Parse(videoMatch.Groups["fps"].Value);
+                var fps = float.Parse(videoMatch.Groups["fps"].Value, CultureInfo.InvariantCulture);
 
                 if (startRate > 1 || startRate < 0)
                 {

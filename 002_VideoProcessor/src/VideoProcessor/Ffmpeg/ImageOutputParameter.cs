@@ -1,5 +1,6 @@
 using Caltavio.VidSeg.Contracts.Reciprocity;
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
@@ -23,7 +24,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
         {
             string GetFirstFrameReserved(double t) => $"select='" +
                         $"isnan(prev_selected_t)" +
-                        $"+gte(t-prev_selected_t\\,{t})" +
+                        $"+gte(t-prev_selected_t\\,{t.ToString(CultureInfo.InvariantCulture)})" +
                         $"+eq(key\\,1)" +
                         $"'";
 

@@ -39,10 +39,16 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
 
             return Task.Run(() =>
             {
-                process.Start();
-                process.BeginOutputReadLine();
-                process.BeginErrorReadLine();
-                process.WaitForExit(timeout);
+                using (process)
+                {
+                    process.Start();
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
+                    if (!process.WaitForExit(timeout))
+                    {
+                        process.Kill();
+                    }
+                }
             });
         }
     }

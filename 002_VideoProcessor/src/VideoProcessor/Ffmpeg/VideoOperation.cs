@@ -1,6 +1,7 @@
 using Caltavio.VidSeg.Contracts.Data;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 
@@ -20,7 +21,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Ffmpeg
                 var mSelect = regSelect.Match(line);
                 if (mSelect.Success)
                 {
-                    lastSelect = double.Parse(mSelect.Groups["time"].Value);
+                    lastSelect = double.Parse(mSelect.Groups["time"].Value, CultureInfo.InvariantCulture);
                     lastIsKey = mSelect.Groups["key"].Value == "1";
                 }
                 else

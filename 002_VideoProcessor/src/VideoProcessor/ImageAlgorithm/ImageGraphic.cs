@@ -11,7 +11,9 @@ namespace Caltavio.VidSeg.VideoProcessor.ImageAlgorithm
             Bitmap difference = new Difference(one).Apply(two);
             new Erosion().ApplyInPlace(difference);
 
+            var colored = difference;
             difference = new Grayscale(0.2125, 0.7154, 0.0721).Apply(difference);
+            colored.Dispose();
 
             new Threshold(100).ApplyInPlace(difference);
 

@@ -11,6 +11,8 @@ namespace Caltavio.VidSeg.VideoProcessor.Subtitle
 {
     public abstract class ParserBase : ISubtitleParser
     {
+        private static readonly string[] TimecodeFormats = { "c", @"mm\:ss\.fff" };
+
         public abstract SubtitleEntity[] Parse(string content);
 
         protected SubtitleEntity[] SrtParserBase(string content)
@@ -38,9 +40,10 @@ namespace Caltavio.VidSeg.VideoProcessor.Subtitle
                     subtitleArr.Add(new SubtitleEntity { StartTime = pST, EndTime = pET, Text = pText.ToString().Trim() });
                     pText = new StringBuilder();
                     var sp = l.Substring(0, l.IndexOf('-')).Replace(',', '.');
-                    var ep = l.Substring(l.IndexOf('>') + 1).Replace(',', '.');
-                    pST = TimeSpan.ParseExact(sp.Trim(), "c", CultureInfo.InvariantCulture);
-                    pET = TimeSpan.ParseExact(ep.Trim(), "c", CultureInfo.InvariantCulture);
+                    // cue settings may follow the end time, and hours may be left out (vtt)
+                    var ep = l.Substring(l.IndexOf('>') + 1).Trim().Split()[0].Replace(',', '.');
+                    pST = TimeSpan.ParseExact(sp.Trim(), TimecodeFormats, CultureInfo.InvariantCulture);
+                    pET = TimeSpan.ParseExact(ep.Trim(), TimecodeFormats, CultureInfo.InvariantCulture);
                 }
                 else
                 {

@@ -108,7 +108,8 @@ namespace Caltavio.VidSeg.Client
                     {
                         try
                         {
-                            ret.Body = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                            using (var reader = new StreamReader(response.GetResponseStream()))
+                                ret.Body = reader.ReadToEnd();
                             var ex = JsonConvert.DeserializeAnonymousType(ret.Body, new { ErrorCode = string.Empty });
                             ret.ErrorCode = int.Parse(ex.ErrorCode);
                         }

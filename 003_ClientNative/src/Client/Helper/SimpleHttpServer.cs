@@ -45,7 +45,11 @@ namespace Caltavio.VidSeg.Client.Helper
                         try
                         {
                             if (!await handler(context))
-                                ResponseStaticFile(context, Path.Combine(rootDirectory, context.Request.Url.AbsolutePath.TrimStart('/')), logger);
+                            {
+                                var root = Path.GetFullPath(rootDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                                var path = Path.GetFullPath(Path.Combine(root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/')));
+                                ResponseStaticFile(context, path.StartsWith(root, StringComparison.OrdinalIgnoreCase) ? path : string.Empty, logger);
+                            }
                         }
                         catch (Exception e)
                         {

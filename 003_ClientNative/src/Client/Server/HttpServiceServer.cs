@@ -63,7 +63,7 @@ namespace Caltavio.VidSeg.Client.Native
                 if (path.StartsWith("/file/"))
                 {
                     var filename = path.Remove(0, "/file/".Length);
-                    filename = System.Web.HttpUtility.UrlDecode(filename);
+                    filename = Uri.UnescapeDataString(filename);
 
                     return ResponseFile(context, filename);
                 }
@@ -100,7 +100,6 @@ namespace Caltavio.VidSeg.Client.Native
             if (filename.IndexOf("/") > -1)
                 return NotFound(context);
             filename = Path.Combine(prj.BasePath.FullName, filename);
-            filename = System.Web.HttpUtility.UrlDecode(filename);
             if (!string.Equals(Path.GetDirectoryName(Path.GetFullPath(filename)),
                     Path.GetFullPath(prj.BasePath.FullName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar),
                     StringComparison.OrdinalIgnoreCase))

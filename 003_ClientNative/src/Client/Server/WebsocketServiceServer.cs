@@ -17,10 +17,12 @@ namespace Caltavio.VidSeg.Client.Native
         
         private readonly ILogger logger;
         private readonly int port;
+        private readonly string allowOrigin;
         private readonly List<IWebSocketConnection> sockets = new List<IWebSocketConnection>();
         
         private MessageHandler? messageHandler;
         private IWebSocketConnection? socket;
+        private WebSocketServer? server;
 
         #region WebSocket Server
 
@@ -28,13 +30,14 @@ namespace Caltavio.VidSeg.Client.Native
         {
             this.logger = logger;
             this.port = settings.WebSocketPort;
+            this.allowOrigin = settings.AllowOrigin;
         }
 
         public async Task StartServerAsync(MessageHandler messageHandler)
         {
             this.messageHandler = messageHandler;
 
-            var server = new WebSocketServer($"ws://0.0.0.0:{port}", true);
+            server = new WebSocketServer($"ws://0.0.0.0:{port}", true);
             server.Start(socket =>
             {
                 var factory = (this.messageHandler.Container
@@ -44,13 +47,20 @@ namespace Caltavio.VidSeg.Client.Native
                 this.socket = socket;
                 socket.OnOpen = () =>
                 {
+                    // a browser page of another site is held to the same allowed origin as the http server
+                    if (allowOrigin != "*" && !string.IsNullOrEmpty(socket.ConnectionInfo.Origin)
+                        && !string.Equals(socket.ConnectionInfo.Origin, allowOrigin, System.StringComparison.OrdinalIgnoreCase))
+                    {
+                        socket.Close();
+                        return;
+                    }
                     this.logger.Information($"WebSocket connected:{socket.ConnectionInfo.ClientPort}");
-                    sockets.Add(socket);
+                    lock (sockets) sockets.Add(socket);
                 };
                 socket.OnClose = () =>
                 {
                     this.logger.Information($"WebSocket closed:{socket.ConnectionInfo.ClientPort}");
-                    sockets.Remove(socket);
+                    lock (sockets) sockets.Remove(socket);
                 };
                 socket.OnMessage = async _ =>
                 {
@@ -125,10 +135,18 @@ namespace Caltavio.VidSeg.Client.Native
             if (socket == null)
                 return false;
             
-            IEnumerable<IWebSocketConnection> sockets_t = this.sockets.ToArray().Reverse().Take(20);//截取最近连接的20个WebSocket
+            IEnumerable<IWebSocketConnection> sockets_t;
+            lock (sockets) sockets_t = this.sockets.ToArray().Reverse().Take(20);//截取最近连接的20个WebSocket
             foreach (var soc in sockets_t)
             { 
-                await soc.Send(JsonConvert.SerializeObject(command));
+                try
+                {
+                    await soc.Send(JsonConvert.SerializeObject(command));
+                }
+                catch (System.Exception e)
+                {
+                    logger.Warning(e, "failed to send command to a web socket");
+                }
             }
             return true;
         }
@@ -148,6 +166,11 @@ namespace Caltavio.VidSeg.Client.Native
         {
             if (!disposedValue)
             {
+                if (disposing)
+                {
+                    server?.Dispose();
+                }
+
                 disposedValue = true;
             }
         }

@@ -55,15 +55,22 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
             var p = activityStorage.CreateProject();
             Stream fileStream = null;
-            await request.File.ReadAsync((name, fileName, type, disposition, buffer, bytes, partNumber) => {
-                if (fileStream is null && partNumber == default) {
-                    fileStream = fs.FileStream.Create(p.VideoFile.FullName, FileMode.OpenOrCreate);
-                    p.Name = fs.Path.GetFileNameWithoutExtension(fileName);
-                    activityStorage.Persist();
-                }
+            try {
+                await request.File.ReadAsync((name, fileName, type, disposition, buffer, bytes, partNumber) => {
+                    if (fileStream is null && partNumber == default) {
+                        fileStream = fs.FileStream.Create(p.VideoFile.FullName, FileMode.OpenOrCreate);
+                        p.Name = fs.Path.GetFileNameWithoutExtension(fileName);
+                        activityStorage.Persist();
+                    }
 
-                fileStream.Write(buffer, 0, bytes);
-            });
+                    fileStream.Write(buffer, 0, bytes);
+                });
+            }
+            catch {
+                fileStream?.Dispose();
+                activityStorage.RemoveProject(p);
+                throw;
+            }
             fileStream?.Dispose();
 
             var (info, error) = await videoService.ExtractVideoInfo(p.VideoFile);

@@ -114,7 +114,14 @@ namespace Caltavio.VidSeg.Client.Native.Service
                 finally
                 {
                     logger.Information("Project queue completed processing.");
-                    isProcessing = false;
+                    lock (lockProcessing)
+                    {
+                        isProcessing = false;
+                    }
+                    if (!queueProjects.IsEmpty && !cancellationToken.IsCancellationRequested)
+                    {
+                        await StartLoopProcessing(cancellationToken);
+                    }
                 }
             }, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 

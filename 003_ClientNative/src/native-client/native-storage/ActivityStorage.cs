@@ -133,12 +133,12 @@ namespace Caltavio.VidSeg.Client.Native.Storage
                 return Enumerable.Empty<Project>();
             }
 
-            var content = fs.File.ReadAllText(jsonPath.FullName);
             try
             {
+                var content = fs.File.ReadAllText(jsonPath.FullName);
                 var projs = JsonConvert.DeserializeObject<StoragePersistentEntity>(content);
                 token = projs.Token;
-                return projs.Projects.Select(a => a.ToProject(this, fs, logger));
+                return projs.Projects.Select(a => a.ToProject(this, fs, logger)).ToDictionary(a => a.Id).Values;
             }
             catch (JsonSerializationException ee)
             {
@@ -154,10 +154,9 @@ namespace Caltavio.VidSeg.Client.Native.Storage
 
         private void SaveProjects()
         {
-            var json = JsonConvert.SerializeObject(new StoragePersistentEntity(GetAll(), token));
-
             lock (persistingLockObject)
             {
+                var json = JsonConvert.SerializeObject(new StoragePersistentEntity(GetAll(), token));
                 fs.File.WriteAllText(jsonPath.FullName, json);
             }
         }

@@ -155,14 +155,14 @@ namespace Caltavio.VidSeg.Client.Native.Controller
             await ExtractVideo(p.VideoFile.FullName, start, end, videoPath, EncodeType);
 
             var gifPath = p.GetGifPath(start, end, request.Fps, request.Width, request.FileSize);
-            await ExtractGif(processType, p, videoPath, TimeSpan.Zero, end - start, request.Fps.Value, request.Width.Value, request.FileSize ?? int.MaxValue, gifPath);
+            (request.Fps, request.Width) = await ExtractGif(processType, p, videoPath, TimeSpan.Zero, end - start, request.Fps.Value, request.Width.Value, request.FileSize ?? int.MaxValue, gifPath);
 
             var fileName = fs.Path.GetFileName(gifPath);
             var uri = p.GifUriPath + fileName;
 
             var fileSize = fs.FileInfo.FromFileName(gifPath).Length;
 
-            if (request.FileSize is { } && request.FileSize <= fileSize)
+            if (request.FileSize is { } && request.FileSize < fileSize)
             {
                 return this.BadRequest<GifResponse>(111, $"Generated size is larger than expected {request.FileSize}, which is {fileSize}");
             }
@@ -251,7 +251,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 foreach (var file in files)
                 {
                     var path = fs.Path.Combine(directoryName, file);
-                    if (File.Exists(path))
+                    if (IsInDirectory(directoryName, path) && File.Exists(path))
                     {
                         var fileContent1 = new ByteArrayContent(fs.File.ReadAllBytes(path));
                         var fileContent2 = new StringContent(prepareResult.Id);
@@ -402,18 +402,28 @@ namespace Caltavio.VidSeg.Client.Native.Controller
             foreach (var file in files)
             {
                 var path = fs.Path.Combine(directoryName, file);
-                totalSize += fs.FileInfo.FromFileName(path).Length;
+                if (IsInDirectory(directoryName, path) && fs.File.Exists(path))
+                {
+                    totalSize += fs.FileInfo.FromFileName(path).Length;
+                }
             }
 
             return totalSize;
         }
 
-        private async Task ExtractGif(GifProcessType processType, Project pathInfo, string filePath, TimeSpan start,
+        private bool IsInDirectory(string directoryName, string path)
+        {
+            return fs.Path.GetFullPath(path).StartsWith(
+                fs.Path.GetFullPath(directoryName).TrimEnd(fs.Path.DirectorySeparatorChar) + fs.Path.DirectorySeparatorChar,
+                StringComparison.OrdinalIgnoreCase);
+        }
+
+        private async Task<(float fps, int width)> ExtractGif(GifProcessType processType, Project pathInfo, string filePath, TimeSpan start,
             TimeSpan end, float fps, int width, int fileSize, string gifPath)
         {
             if (fs.File.Exists(gifPath))
             {
-                return;
+                return (fps, width);
             }
 
             var info = fs.DirectoryInfo.FromDirectoryName(fs.Path.GetDirectoryName(gifPath));
@@ -434,6 +444,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
 
             await videoService.ExtractGif(filePath, start, end, fps, width, gifPath);
+            return (fps, width);
         }
 
         private async Task ExtractVideo(string filePath, TimeSpan start, TimeSpan end, string videoPath,
