@@ -402,9 +402,10 @@ namespace Caltavio.VidSeg.Client.Native.Controller
             foreach (var file in files)
             {
                 var path = fs.Path.Combine(directoryName, file);
-                if (IsInDirectory(directoryName, path) && fs.File.Exists(path))
+                var info = fs.FileInfo.FromFileName(path);
+                if (IsInDirectory(directoryName, path) && info.Exists)
                 {
-                    totalSize += fs.FileInfo.FromFileName(path).Length;
+                    totalSize += info.Length;
                 }
             }
 
