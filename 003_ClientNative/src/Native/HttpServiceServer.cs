@@ -47,7 +47,7 @@ namespace Caltavio.VidSeg.Client.Native
 
         private static bool NotFound(HttpListenerContext context)
         {
-            context.Response.StatusCode = 404;
+            context.Response.StatusCode = (int)HttpStatusCode.NotFound;
             context.Response.OutputStream.Close();
             return true;
         }
@@ -147,7 +147,7 @@ namespace Caltavio.VidSeg.Client.Native
             }
             else if (request == null)
             {
-                resp = ClientResponse.BadRequest(102, "Request cannot be parsed");
+                resp = ClientResponse.BadRequest(ErrorCode.RequestAbnormal, "Request cannot be parsed");
             }
             
             if (resp == null)
@@ -155,7 +155,7 @@ namespace Caltavio.VidSeg.Client.Native
             if (resp == null)
             {
                 logger.Error($"Could not process message [{rawcmd}]" + $" with request [{JsonConvert.SerializeObject(request)}]");
-                resp = ClientResponse.InternalError(199, "Internal error");
+                resp = ClientResponse.InternalError(ErrorCode.UnknownIssue, "Internal error");
             }
 
             context.Response.StatusCode = (int) resp!.Status;

@@ -95,7 +95,7 @@ namespace Caltavio.VidSeg.Client.Native
             }
             else if (clientRequest == null)
             {
-                resp = ClientResponse.BadRequest(102, "Request cannot be parsed");
+                resp = ClientResponse.BadRequest(ErrorCode.RequestAbnormal, "Request cannot be parsed");
             }
             if (resp == null)
                 resp = await messageHandler!.ProcessMessage(rawcmd, clientRequest);

@@ -189,7 +189,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                         BoundaryCheck(v.DifferentTypeMinDifference, 0, 100000, nameof(v.DifferentTypeMinDifference), x.Id),
                         BoundaryCheck(v.SameTypeMaxDifference, 0, 100000, nameof(v.SameTypeMaxDifference), x.Id),
                         BoundaryCheck(v.SimilarTypeMaxDifference, 0, 100000, nameof(v.SimilarTypeMaxDifference), x.Id),
-                        BoundaryCheck(v.SmoothTypeMinValue, 0, MaxVideoNum, nameof(v.SmoothTypeMinValue), x.Id),
+                        BoundaryCheck(v.SmoothTypeMinValue, 0, 100, nameof(v.SmoothTypeMinValue), x.Id),
                         BoundaryCheck(v.ShortNoneCombiningMaxDurationInMs, 0, 1000000, nameof(v.ShortNoneCombiningMaxDurationInMs), x.Id)
                         });
                 }

@@ -74,8 +74,8 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         [Description("Get login qr code")]
         [Produce(ResponseStatus.Ok, -1)]
-        [Produce(ResponseStatus.BadGateway, 140)]       // web exception
-        [Produce(ResponseStatus.BadGateway, 199)]       // unknown bad gateway
+        [Produce(ResponseStatus.BadGateway, ErrorCode.NetworkIssue)]       // web exception
+        [Produce(ResponseStatus.BadGateway, ErrorCode.UnknownIssue)]       // unknown bad gateway
         public async Task<IClientResponse<GetQrCodeResponse>> GetQrCode(GetQrCodeRequest request)
         {
             var r = await RemoteCallResponse(async (wc) =>
@@ -94,11 +94,11 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         [Description("Get specific login status")]
         [Produce(ResponseStatus.Ok, -1)]
-        [Produce(ResponseStatus.BadGateway, 140)]       // web exception
-        [Produce(ResponseStatus.BadGateway, 199)]       // unknown bad gateway
-        [Produce(ResponseStatus.BadGateway, 198)]       // unknown protocol error
-        [Produce(ResponseStatus.BadRequest, 197)]       // unknown status code
-        [Produce(ResponseStatus.BadRequest, 141)]       // status code GONE, qr code expired
+        [Produce(ResponseStatus.BadGateway, ErrorCode.NetworkIssue)]       // web exception
+        [Produce(ResponseStatus.BadGateway, ErrorCode.UnknownIssue)]       // unknown bad gateway
+        [Produce(ResponseStatus.BadGateway, ErrorCode.UnknownProtocolError)]       // unknown protocol error
+        [Produce(ResponseStatus.BadRequest, ErrorCode.UnknownStatusCode)]       // unknown status code
+        [Produce(ResponseStatus.BadRequest, ErrorCode.Expired)]       // status code GONE, qr code expired
         public async Task<IClientResponse<GetLoginStatusResponse>> GetLoginStatus(GetLoginStatusRequest request)
         {
             var r = await RemoteCallResponse(async (wc) =>
@@ -120,32 +120,32 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 if (wex.Status != WebExceptionStatus.ProtocolError)
                 {
                     logger.Warning(wex, "refresh status found unknown web exception");
-                    return BadGateway<GetLoginStatusResponse>(140, "refresh status found unknown web exception");
+                    return BadGateway<GetLoginStatusResponse>(ErrorCode.NetworkIssue, "refresh status found unknown web exception");
                 }
 
                 var wexResponse = wex.Response as HttpWebResponse;
                 if (wexResponse == null)
                 {
                     logger.Warning(wex, "refresh status found unknown protocol error");
-                    return BadGateway<GetLoginStatusResponse>(198, "refresh status found unknown protocol error");
+                    return BadGateway<GetLoginStatusResponse>(ErrorCode.UnknownProtocolError, "refresh status found unknown protocol error");
                 }
 
                 if (wexResponse.StatusCode == HttpStatusCode.Gone)
                 {
-                    return BadRequest<GetLoginStatusResponse>(141, "qr code expired");
+                    return BadRequest<GetLoginStatusResponse>(ErrorCode.Expired, "qr code expired");
                 }
 
                 logger.Warning(wex, "refresh status found unknown status code");
-                return BadRequest<GetLoginStatusResponse>(197, "refresh status found unknown status code");
+                return BadRequest<GetLoginStatusResponse>(ErrorCode.UnknownStatusCode, "refresh status found unknown status code");
             });
             return r;
         }
 
         [Description("Get user information")]
         [Produce(ResponseStatus.Ok, -1)]
-        [Produce(ResponseStatus.BadGateway, 140)]       // web exception
-        [Produce(ResponseStatus.BadGateway, 199)]       // unknown bad gateway
-        [Produce(ResponseStatus.BadRequest, 147)]       // not login
+        [Produce(ResponseStatus.BadGateway, ErrorCode.NetworkIssue)]       // web exception
+        [Produce(ResponseStatus.BadGateway, ErrorCode.UnknownIssue)]       // unknown bad gateway
+        [Produce(ResponseStatus.BadRequest, ErrorCode.NotLogin)]       // not login
         public async Task<IClientResponse<GetUserInfoResponse>> GetUserInfo(GetUserInfoRequest request)
         {
             return await RetrieveUserInfo();
@@ -259,7 +259,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 var token = activityStorage.GetToken();
                 if (string.IsNullOrEmpty(token))
                 {
-                    return BadRequest<GetUserInfoResponse>(147, "not login");
+                    return BadRequest<GetUserInfoResponse>(ErrorCode.NotLogin, "not login");
                 }
 
                 var respString = await wc.DownloadStringTaskAsync($"{baseUrl}{GetWxUserInfoRoute}?token={token}&hwid={hwid}");
@@ -301,7 +301,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 if (webExHandler == null)
                 {
                     logger.Warning(e, "failed to get remote info due to web exception.");
-                    return BadGateway(140, "failed to get remote info due to web exception.");
+                    return BadGateway(ErrorCode.NetworkIssue, "failed to get remote info due to web exception.");
                 }
 
                 return await webExHandler(e);
@@ -309,7 +309,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
             catch (Exception e)
             {
                 logger.Error( e, "failed to get remote info due to unknown issue.");
-                return BadGateway(199, "failed to get remote info due to unknown issue.");
+                return BadGateway(ErrorCode.UnknownIssue, "failed to get remote info due to unknown issue.");
             }
         }
 

@@ -58,13 +58,13 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         [Description("Save edited change in browser to file system")]
         [Produce(ResponseStatus.NoContent)]
-        [Produce(ResponseStatus.BadRequest, code: 100)]
+        [Produce(ResponseStatus.BadRequest, code: ErrorCode.BadFileStructure)]
         [Produce(ResponseStatus.NotFound)]
         public async Task<IClientResponse> Save(SaveRequest request)
         {
             if (request.Data is null)
             {
-                return this.BadRequest(code: 100,
+                return this.BadRequest(code: ErrorCode.BadFileStructure,
                     message: "No data needed to be saved or data cannot be parsed properly.");
             }
 
@@ -107,8 +107,8 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         [Description("Generate gif animation with settings")]
         [Produce(ResponseStatus.Ok)]
-        [Produce(ResponseStatus.BadRequest, code: 110)]
-        [Produce(ResponseStatus.BadRequest, code: 111, description: "when smallest file size is still larger than expected")]
+        [Produce(ResponseStatus.BadRequest, code: ErrorCode.ArgumentOutOfRange)]
+        [Produce(ResponseStatus.BadRequest, code: ErrorCode.ArgumentIncompatible, description: "when smallest file size is still larger than expected")]
         [Produce(ResponseStatus.NotFound)]
         public async Task<IClientResponse<GifResponse>> Gif(GifRequest request)
         {
@@ -164,7 +164,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
             if (request.FileSize is { } && request.FileSize < fileSize)
             {
-                return this.BadRequest<GifResponse>(111, $"Generated size is larger than expected {request.FileSize}, which is {fileSize}");
+                return this.BadRequest<GifResponse>(ErrorCode.ArgumentIncompatible, $"Generated size is larger than expected {request.FileSize}, which is {fileSize}");
             }
 
             var resultData = new GifResponse
@@ -181,11 +181,11 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         [Description("Export edited result to temporary web page")]
         [Produce(ResponseStatus.Ok)]
-        [Produce(ResponseStatus.BadGateway, code: 140)]
-        [Produce(ResponseStatus.BadGateway, code: 198)]
-        [Produce(ResponseStatus.BadRequest, code: 199)]
-        [Produce(ResponseStatus.BadRequest, code: 197)]
-        [Produce(ResponseStatus.Unauthorized, code: 147)]
+        [Produce(ResponseStatus.BadGateway, code: ErrorCode.NetworkIssue)]
+        [Produce(ResponseStatus.BadGateway, code: ErrorCode.UnknownProtocolError)]
+        [Produce(ResponseStatus.BadRequest, code: ErrorCode.UnknownIssue)]
+        [Produce(ResponseStatus.BadRequest, code: ErrorCode.UnknownStatusCode)]
+        [Produce(ResponseStatus.Unauthorized, code: ErrorCode.NotLogin)]
         [Produce(ResponseStatus.NotFound)]
         public async Task<IClientResponse<ExportResponse>> Export(ExportRequest request)
         {
@@ -226,22 +226,22 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 if (ex.Status != WebExceptionStatus.ProtocolError)
                 {
                     logger.Warning(ex, "export found unknown web exception");
-                    return this.BadGateway<ExportResponse>(140, "export found unknown web exception");
+                    return this.BadGateway<ExportResponse>(ErrorCode.NetworkIssue, "export found unknown web exception");
                 }
 
                 if (ex.Response is not HttpWebResponse response)
                 {
                     logger.Warning(ex, "export found unknown protocol error");
-                    return this.BadGateway<ExportResponse>(198, "export found unknown protocol error");
+                    return this.BadGateway<ExportResponse>(ErrorCode.UnknownProtocolError, "export found unknown protocol error");
                 }
 
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    return this.Unauthorized<ExportResponse>(147, "not login");
+                    return this.Unauthorized<ExportResponse>(ErrorCode.NotLogin, "not login");
                 }
 
                 logger.Warning(ex, "export found unknown status code");
-                return this.BadRequest<ExportResponse>(197, "export found unknown status code");
+                return this.BadRequest<ExportResponse>(ErrorCode.UnknownStatusCode, "export found unknown status code");
             }
 
 
@@ -264,10 +264,10 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                         {
                             if (response.StatusCode == HttpStatusCode.Unauthorized)
                             {
-                                return this.Unauthorized<ExportResponse>(147, "not login");
+                                return this.Unauthorized<ExportResponse>(ErrorCode.NotLogin, "not login");
                             }
 
-                            return this.BadRequest<ExportResponse>(199, $"Failed to upload {file} exportDaemon with code {response.Content}");
+                            return this.BadRequest<ExportResponse>(ErrorCode.UnknownIssue, $"Failed to upload {file} exportDaemon with code {response.Content}");
                         }
                     }
                 }

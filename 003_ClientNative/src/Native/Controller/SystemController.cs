@@ -27,7 +27,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         [Description("Retrieve native client version")]
         [Produce(ResponseStatus.Ok)]
-        [Produce(ResponseStatus.BadRequest, code: 120)]
+        [Produce(ResponseStatus.BadRequest, code: ErrorCode.BadVersionNumber)]
         public async Task<IClientResponse<VersionResponse>> Version(VersionRequest request)
         {
             logger.Information("receiving version from client: " + request.FrontendVersion);
