@@ -40,10 +40,9 @@ namespace Caltavio.VidSeg.Client.Native
             server = new WebSocketServer($"ws://0.0.0.0:{port}", true);
             server.Start(socket =>
             {
-                var factory = (this.messageHandler.Container
-                    .GetService(typeof(ResponseService)) as ResponseService)!;
+                var responseService = this.messageHandler.Container.Resolve<ResponseService>();
                 
-                factory.SetSendCommand(TrySendCommand);
+                responseService.SetSendCommand(TrySendCommand);
                 this.socket = socket;
                 socket.OnOpen = () =>
                 {
@@ -62,15 +61,15 @@ namespace Caltavio.VidSeg.Client.Native
                     this.logger.Information($"WebSocket closed:{socket.ConnectionInfo.ClientPort}");
                     lock (sockets) sockets.Remove(socket);
                 };
-                socket.OnMessage = async _ =>
+                socket.OnMessage = async message =>
                 {
                     try
                     {
-                        await ProcessWebSocketMessage(_);
+                        await ProcessWebSocketMessage(message);
                     }
                     catch (System.Exception e)
                     {
-                        logger.Error(e, "error process web socket massage");
+                        logger.Error(e, "error process web socket message");
                     }
                 };
             });
@@ -135,9 +134,9 @@ namespace Caltavio.VidSeg.Client.Native
             if (socket == null)
                 return false;
             
-            IEnumerable<IWebSocketConnection> sockets_t;
-            lock (sockets) sockets_t = this.sockets.ToArray().Reverse().Take(20);//截取最近连接的20个WebSocket
-            foreach (var soc in sockets_t)
+            IEnumerable<IWebSocketConnection> recentSockets;
+            lock (sockets) recentSockets = this.sockets.ToArray().Reverse().Take(20);//截取最近连接的20个WebSocket
+            foreach (var soc in recentSockets)
             { 
                 try
                 {

@@ -22,7 +22,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
         private readonly IManipulation manipulation;
         private readonly ILogger logger;
         private readonly VideoConfigure configure;
-        private readonly ExtractService videoService;
+        private readonly ExtractService extractService;
 
         public VideoTask(VideoConfigure configure) : this(configure, null, null)
         {
@@ -34,7 +34,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
             this.manipulation = manipulation ?? new SlaveManipulation(this.configure.AlgoServerUrl, this.configure.CombinedToken, null);
             this.logger = logger ?? Serilog.Core.Logger.None;
 
-            videoService = new ExtractService(new ProcessExecutor { FfmpegExePath = configure.FfmpegBinaryPath });
+            extractService = new ExtractService(new ProcessExecutor { FfmpegExePath = configure.FfmpegBinaryPath });
 
             this.manipulation.OnProcessException += (s, e) => { OnProcessException?.Invoke(s, e); };
         }
@@ -53,7 +53,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
                 new ImageOutputParameter(OriginPicPrefix),
                 new ImageOutputParameter(AnalyzePicPrefix, 320, 240)
             };
-            await videoService.ExtractFrames(onProgress, outputDirectory, granularity, videoFile, logPath, outputParameters);
+            await extractService.ExtractFrames(onProgress, outputDirectory, granularity, videoFile, logPath, outputParameters);
 
             logger.Information($"Finish extract {videoFile}");
 

@@ -271,9 +271,9 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         private async Task<IClientResponse<T>> RemoteCallResponse<T>(Func<WebClient, Task<IClientResponse<T>>> action, Func<WebException, Task<IClientResponse<T>>> webExHandler = null)
         {
-            var resp = await RemoteCall(async _ =>
+            var resp = await RemoteCall(async wc =>
             {
-                return await action(_);
+                return await action(wc);
             }, webExHandler == null ? null : new Func<WebException, Task<IClientResponse>>(async wex =>
             {
                 return await webExHandler(wex);

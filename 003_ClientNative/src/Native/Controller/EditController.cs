@@ -253,11 +253,11 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                     var path = fs.Path.Combine(directoryName, file);
                     if (IsInDirectory(directoryName, path) && File.Exists(path))
                     {
-                        var fileContent1 = new ByteArrayContent(fs.File.ReadAllBytes(path));
-                        var fileContent2 = new StringContent(prepareResult.Id);
+                        var fileContent = new ByteArrayContent(fs.File.ReadAllBytes(path));
+                        var idContent = new StringContent(prepareResult.Id);
                         using var formData = new MultipartFormDataContent();
-                        formData.Add(fileContent2, "id");
-                        formData.Add(fileContent1, "file", fs.Path.GetFileName(file));
+                        formData.Add(idContent, "id");
+                        formData.Add(fileContent, "file", fs.Path.GetFileName(file));
 
                         var response = await hc.PostAsync($"{exportDaemonUrl}upload", formData);
                         if (!response.IsSuccessStatusCode)
@@ -309,15 +309,15 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
             string GetText(JToken child)
             {
-                var child1 = child.First.First["isHidden"].ToObject<bool>();
+                var isHidden = child.First.First["isHidden"].ToObject<bool>();
 
-                return child1 ? null : child.First.First["content"]["plainText"].ToString();
+                return isHidden ? null : child.First.First["content"]["plainText"].ToString();
             }
 
             string GetImageSource(JToken child)
             {
-                var child1 = child.First.First["isHidden"].ToObject<bool>();
-                if (child1)
+                var isHidden = child.First.First["isHidden"].ToObject<bool>();
+                if (isHidden)
                 {
                     return null;
                 }
@@ -419,7 +419,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 StringComparison.OrdinalIgnoreCase);
         }
 
-        private async Task<(float fps, int width)> ExtractGif(GifProcessType processType, Project pathInfo, string filePath, TimeSpan start,
+        private async Task<(float fps, int width)> ExtractGif(GifProcessType processType, Project project, string filePath, TimeSpan start,
             TimeSpan end, float fps, int width, int fileSize, string gifPath)
         {
             if (fs.File.Exists(gifPath))
@@ -436,10 +436,10 @@ namespace Caltavio.VidSeg.Client.Native.Controller
             switch (processType)
             {
                 case GifProcessType.CalcFps:
-                    fps = await GetFps(pathInfo, filePath, start, end, width, fileSize);
+                    fps = await GetFps(project, filePath, start, end, width, fileSize);
                     break;
                 case GifProcessType.CalcWidth:
-                    width = await GetScale(pathInfo, filePath, start, end, fps, width, fileSize);
+                    width = await GetScale(project, filePath, start, end, fps, width, fileSize);
                     break;
             }
 
@@ -465,15 +465,15 @@ namespace Caltavio.VidSeg.Client.Native.Controller
             await videoService.ExtractVideo(filePath, start, end, videoPath, encodeType);
         }
 
-        private async Task<float> GetFps(Project pathInfo, string filePath, TimeSpan start, TimeSpan end, int width,
+        private async Task<float> GetFps(Project project, string filePath, TimeSpan start, TimeSpan end, int width,
             int fileSize)
         {
             List<(long size, int fps)> tryData = new List<(long size, int fps)>();
             foreach (var fps in new[] { 10, 20 })
             {
-                string gifPath = pathInfo.GetGifPath(start, end, fps, width, fileSize);
+                string gifPath = project.GetGifPath(start, end, fps, width, fileSize);
                 await videoService.ExtractGif(filePath, start, end, fps, width, gifPath);
-                tryData.Add((fileSize: fs.FileInfo.FromFileName(gifPath).Length, fps));
+                tryData.Add((size: fs.FileInfo.FromFileName(gifPath).Length, fps));
             }
 
             return (float)Math.Floor((await GetIdealValue(tryData[0].size, tryData[1].size, tryData[0].fps,
@@ -481,15 +481,15 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 fileSize) * 100)) / 100;
         }
 
-        private async Task<int> GetScale(Project pathInfo, string filePath, TimeSpan start, TimeSpan end, float fps,
+        private async Task<int> GetScale(Project project, string filePath, TimeSpan start, TimeSpan end, float fps,
             int width, int fileSize)
         {
             List<(long size, int width)> tryData = new List<(long size, int width)>();
             foreach (var scale in new[] { width / 4, width / 2 })
             {
-                string gifPath = pathInfo.GetGifPath(start, end, fps, scale, fileSize);
+                string gifPath = project.GetGifPath(start, end, fps, scale, fileSize);
                 await videoService.ExtractGif(filePath, start, end, fps, scale, gifPath);
-                tryData.Add((fileSize: fs.FileInfo.FromFileName(gifPath).Length, scale));
+                tryData.Add((size: fs.FileInfo.FromFileName(gifPath).Length, scale));
             }
 
             return (int)Math.Floor(await GetIdealValue(tryData[0].size, tryData[1].size, tryData[0].width,

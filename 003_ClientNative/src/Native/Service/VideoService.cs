@@ -215,9 +215,9 @@ namespace Caltavio.VidSeg.Client.Native.Service
                     new FileInfo(proj.VideoFile.FullName), 
                     new DirectoryInfo(proj.FramePath.FullName), 
                     proj.GetSubtitles(), 
-                    proj.Parameters, async (_) => 
+                    proj.Parameters, async (progress) => 
                     { 
-                        proj.Progress = _; 
+                        proj.Progress = progress; 
                         await progressed?.Invoke(); 
                     });
 
