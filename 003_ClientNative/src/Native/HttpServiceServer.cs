@@ -125,8 +125,7 @@ namespace Caltavio.VidSeg.Client.Native
                 return NotFound(context);
             }
 
-            var rawcmd = path;
-            rawcmd = rawcmd.ToLower();
+            var rawcmd = path.ToLower();
             IClientResponse? resp = null;
 
             // parse request

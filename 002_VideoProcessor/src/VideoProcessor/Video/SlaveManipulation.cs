@@ -45,8 +45,7 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
             }
             try
             {
-                var result = await RemoteProcess<FrameAnalyzeResult>("Process", JsonConvert.SerializeObject(new InitialProcessEntity(files, subtitles, parameters, combinedToken)));
-                return result;
+                return await RemoteProcess<FrameAnalyzeResult>("Process", JsonConvert.SerializeObject(new InitialProcessEntity(files, subtitles, parameters, combinedToken)));
             }
             finally
             {

@@ -97,16 +97,14 @@ namespace Caltavio.VidSeg.VideoProcessor.Video
 
             if (!framesStorageDirectory.Exists) framesStorageDirectory.Create();
 
-            DirectoryInfo dir = framesStorageDirectory;
-            
             // 提取关键帧
-            var framesFile = await ExtractKeyframes(videoFile, dir, analyzeGranularity, OnExtractProgress);
+            var framesFile = await ExtractKeyframes(videoFile, framesStorageDirectory, analyzeGranularity, OnExtractProgress);
 
             // 更新进度
             ReportProgress(40, 0, 0);
 
             // 子任务-分析关键帧
-            var result = await ProcessImages(dir, pars, subtitles, framesFile.Files, OnAnalyzeProgress);
+            var result = await ProcessImages(framesStorageDirectory, pars, subtitles, framesFile.Files, OnAnalyzeProgress);
 
             ReportProgress(100, 0, 0);
 

@@ -65,11 +65,10 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 };
             }
 
-            var result = Ok(new GetPosterResponse()
+            return Ok(new GetPosterResponse()
             {
                 Poster = Smart.Format(Resources.Auth_GetPoster_DefaultText, new { ExpireDate = userResult.Response.ExpireDate.ToLocalTime() }),
             });
-            return result;
         }
 
         [Description("Get login qr code")]
@@ -78,7 +77,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
         [Produce(ResponseStatus.BadGateway, ErrorCode.UnknownIssue)]       // unknown bad gateway
         public async Task<IClientResponse<GetQrCodeResponse>> GetQrCode(GetQrCodeRequest request)
         {
-            var r = await RemoteCallResponse(async (wc) =>
+            return await RemoteCallResponse(async (wc) =>
             {
                 var resp = await wc.UploadStringTaskAsync($"{baseUrl}{LoginQrCodePath}?hwid={hwid}", string.Empty);
                 var o = new { url = string.Empty, token = string.Empty };
@@ -89,7 +88,6 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                     AuthToken = respo.token
                 });
             });
-            return r;
         }
 
         [Description("Get specific login status")]
@@ -101,7 +99,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
         [Produce(ResponseStatus.BadRequest, ErrorCode.Expired)]       // status code GONE, qr code expired
         public async Task<IClientResponse<GetLoginStatusResponse>> GetLoginStatus(GetLoginStatusRequest request)
         {
-            var r = await RemoteCallResponse(async (wc) =>
+            return await RemoteCallResponse(async (wc) =>
             {
                 var resp = await wc.DownloadStringTaskAsync($"{baseUrl}{LoginStatusPath}?token={request.AuthToken}");
                 var o = new { isLoggedIn = false, token = string.Empty };
@@ -138,7 +136,6 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 logger.Warning(wex, "refresh status found unknown status code");
                 return BadRequest<GetLoginStatusResponse>(ErrorCode.UnknownStatusCode, "refresh status found unknown status code");
             });
-            return r;
         }
 
         [Description("Get user information")]
@@ -253,7 +250,7 @@ namespace Caltavio.VidSeg.Client.Native.Controller
 
         private async Task<IClientResponse<GetUserInfoResponse>> RetrieveUserInfo()
         {
-            var r = await RemoteCallResponse(async (wc) =>
+            return await RemoteCallResponse(async (wc) =>
             {
 
                 var token = activityStorage.GetToken();
@@ -266,7 +263,6 @@ namespace Caltavio.VidSeg.Client.Native.Controller
                 var resp = GetUserInfoResponse.ParseJson(respString);
                 return Ok(resp);
             });
-            return r;
         }
 
         private async Task<IClientResponse<T>> RemoteCallResponse<T>(Func<WebClient, Task<IClientResponse<T>>> action, Func<WebException, Task<IClientResponse<T>>> webExHandler = null)

@@ -33,11 +33,10 @@ namespace Caltavio.VidSeg.Client.Native.Controller
             logger.Information("receiving version from client: " + request.FrontendVersion);
             var versionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
 
-            var v = new VersionResponse
+            return this.Ok(new VersionResponse
             {
                 Version = versionInfo.FileVersion, Compatible = true
-            };
-            return this.Ok(v);
+            });
         }
     }
 }
